@@ -7,7 +7,7 @@ namespace SimulateSDK
     public class NetworkService
     {
         private readonly NetworkRequest _networkRequest;
-        private static string baseUrl = "https://sdk-api.example/api/v1/";
+        private static string baseUrl = Environment.GetEnvironmentVariable("SDK_API_URL") ?? "https://sdk-api.example/api/v1/";
         private SynchronizationContext? mainThreadContext;
 
         public NetworkService()
