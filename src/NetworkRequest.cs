@@ -7,8 +7,8 @@ using System.Threading.Tasks;
 namespace SimulateSDK
 {
     /// <summary>
-    /// One HttpClient is shared by all calls, and headers are set on its defaults, so a header set
-    /// by one request stays for later ones.
+    /// One HttpClient is shared by all calls, and each call's headers are set on a request message
+    /// of its own, so they go with that call alone.
     /// </summary>
     public class NetworkRequest
     {
@@ -23,14 +23,15 @@ namespace SimulateSDK
         {
             try
             {
+                var request = new HttpRequestMessage(HttpMethod.Get, url);
                 foreach (var header in headers)
                 {
                     // Remove before Add because Add appends, so repeating a key would send two
                     // values.
-                    _httpClient.DefaultRequestHeaders.Remove(header.Key);
-                    _httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
+                    request.Headers.Remove(header.Key);
+                    request.Headers.Add(header.Key, header.Value);
                 }
-                var response = await _httpClient.GetAsync(url);
+                var response = await _httpClient.SendAsync(request);
                 response.EnsureSuccessStatusCode();
                 return await response.Content.ReadAsStringAsync();
             }
@@ -47,14 +48,16 @@ namespace SimulateSDK
         {
             try
             {
+                var request = new HttpRequestMessage(HttpMethod.Post, url);
                 foreach (var header in headers)
                 {
-                    _httpClient.DefaultRequestHeaders.Remove(header.Key);
-                    _httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
+                    request.Headers.Remove(header.Key);
+                    request.Headers.Add(header.Key, header.Value);
                 }
                 // The body is sent as UTF-8 with the JSON media type, whatever the string holds.
                 var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
-                var response = await _httpClient.PostAsync(url, content);
+                request.Content = content;
+                var response = await _httpClient.SendAsync(request);
 
                 response.EnsureSuccessStatusCode();
                 return await response.Content.ReadAsStringAsync();
