@@ -14,8 +14,8 @@ namespace SimulateSDK
         {
             _networkRequest = new NetworkRequest();
             // The context is captured at construction, so callbacks run on the thread that built
-            // the service; it is null if that thread had none.
-            mainThreadContext = SynchronizationContext.Current;
+            // the service; if that thread had none, they run on the thread pool.
+            mainThreadContext = SynchronizationContext.Current ?? new SynchronizationContext();
         }
 
         public void AsyncGet(string functionName, IDictionary<string, string> headers, Action<string> callback)
