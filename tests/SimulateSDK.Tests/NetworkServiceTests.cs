@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Text.Json;
 using System.Threading.Tasks;
-using SimulateSDK;
 using Xunit;
 
 namespace SimulateSDK.Tests
