@@ -9,9 +9,10 @@ namespace SimulateSDK.Tests
 {
     public sealed class StandIn : IDisposable
     {
-        private readonly HttpListener _listener = SdkApi.Program.Start("http://127.0.0.1:5077/api/v1/");
+        private const string Prefix = "http://127.0.0.1:5077/api/v1/";
+        private readonly HttpListener _listener = SdkApi.Program.Start(Prefix);
 
-        public StandIn() => Environment.SetEnvironmentVariable("SDK_API_URL", "http://127.0.0.1:5077/api/v1/");
+        public StandIn() => Environment.SetEnvironmentVariable("SDK_API_URL", Prefix);
 
         public void Dispose() => _listener.Close();
     }
