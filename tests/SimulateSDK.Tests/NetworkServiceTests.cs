@@ -73,6 +73,7 @@ namespace SimulateSDK.Tests
         {
             var service = await Task.Run(() => new NetworkService());
             Assert.NotNull(await Reply(cb => service.AsyncGet("players/list", Header("X-Get"), cb)));
+            Assert.NotNull(await Reply(cb => service.AsyncPost("scores/add", "{}", Header("X-Post"), cb)));
         }
     }
 }
